@@ -283,7 +283,7 @@ public class CarData : MonoBehaviour
             // Any other value leaves the emitters as they are.
             switch (car.Pull)
             {
-                case "BWD":
+                case "RWD":
                     gameCar.GasParticle[0].GetComponent<FollowTransform>().target = gameCar.RendererTireBack.transform;
                     if (gameCar.GasParticle.Count > 1)
                     {

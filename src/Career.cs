@@ -93,13 +93,13 @@ public class Career
         foreach (var step in CarList)
         {
             Transform newTile = UnityEngine.Object.Instantiate(Tile, ScreenManager.Instance.careerHolder);
-            newTile.GetComponentInChildren<Text>().text = "Race " + (index + 1);
+            newTile.GetComponentInChildren<Text>(true).text = "Race " + (index + 1);
             newTile.gameObject.SetActive(true);
             // Copies for the closure, so every button keeps its own Id and level instead of the
             // loop's final values.
             var _temp = step.Id;
             var _tempInteger = index;
-            newTile.GetComponentInChildren<Button>().onClick.AddListener(
+            newTile.GetComponentInChildren<Button>(true).onClick.AddListener(
                 () => StartCareerRace(_temp, _tempInteger));
             index++;
         }

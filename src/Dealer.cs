@@ -35,7 +35,7 @@ public class Dealer
             // Slashes are removed because Transform.Find treats "/" as a path separator; Update
             // looks items up by the same stripped name.
             item.name = car.Id.Replace("/", "");
-            item.GetComponentInChildren<Text>().text = car.Id;
+            item.GetComponentInChildren<Text>(true).text = car.Id;
 
 
             Manager.Instance._CarData.LoadCar(ref gameCar, car.Id);

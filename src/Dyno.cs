@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using UserData;
+using static UserData;
 using System;
 
 /// <summary>

@@ -1,10 +1,10 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using CarData;
+using static CarData;
 using UnityEngine.UI;
 using System;
-using UserData;
+using static UserData;
 
 public class GameCar : MonoBehaviour
 {
@@ -201,7 +201,7 @@ public class GameCar : MonoBehaviour
 	Vector3 pos;
 	void Update()
 	{
-		if (Manager.CurrentGameStatus == Manager.GameStatus.Stopped)
+		if (Manager.CurrentGameStatus == Manager.GameStatus.NotPlaying)
 			return;
 
 		if (_Finish >= 0) return;
@@ -265,7 +265,7 @@ public class GameCar : MonoBehaviour
 	{
 		if (IsPlayer)
 		{
-			if (Manager.CurrentGameStatus != Manager.GameStatus.Stopped)
+			if (Manager.CurrentGameStatus != Manager.GameStatus.NotPlaying)
 			{
 				pos = transform.position;
 				pos.z = -10;

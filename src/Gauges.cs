@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UserData;
+using static UserData;
 using Random = UnityEngine.Random;
 
 public class Gauges : MonoBehaviour

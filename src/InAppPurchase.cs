@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
-using UserData;
+using static UserData;
 using Random = UnityEngine.Random;
 
 
@@ -188,11 +188,11 @@ public class InAppPurchase : MonoBehaviour, IStoreListener
         try
         {
             var product = m_StoreController.products.all.ToList().Find(x => x.definition.id == _item.name);
-            _item.Find("button").GetComponentInChildren<Text>().text = (CurrencyIcons.ContainsKey(product.metadata.isoCurrencyCode) ? CurrencyIcons[product.metadata.isoCurrencyCode] : product.metadata.isoCurrencyCode) + product.metadata.localizedPrice.ToString();
+            _item.Find("button").GetComponentInChildren<Text>(true).text = (CurrencyIcons.ContainsKey(product.metadata.isoCurrencyCode) ? CurrencyIcons[product.metadata.isoCurrencyCode] : product.metadata.isoCurrencyCode) + product.metadata.localizedPrice.ToString();
         }
         catch
         { 
-            _item.Find("button").GetComponentInChildren<Text>().text = "not available";
+            _item.Find("button").GetComponentInChildren<Text>(true).text = "not available";
         }
     }
     
@@ -208,7 +208,7 @@ public class InAppPurchase : MonoBehaviour, IStoreListener
 
         if (value > 0) //COINS & GEMS
         {
-            CurrencyTypes type = productId.Contains("coins") ? CurrencyTypes.Coin : CurrencyTypes.Diamond;
+            CurrencyTypes type = productId.Contains("coins") ? CurrencyTypes.Gold : CurrencyTypes.Diamond;
             User.AddCurrency(type, value); //COIN = 0 // GEM = 1
         }
         else if (productId == "p2rremoveads")
