@@ -988,9 +988,9 @@ public class Manager : MonoBehaviour
             UserData.Blocker[1]--;
         }
 
-        // A career reward is only paid for a win. Losses and non-career races use the level-based
-        // cost table.
-        if (!Career.Active || !WinnerIsUser)
+        // A career reward is only paid for winning the current step (UserWin is set for it alone).
+        // Losses, replays and non-career races use the level-based cost table.
+        if (!Career.Active || !WinnerIsUser || UserWin == null)
         {
             RaceCosts.GetCost(UserData.User.Currencies.Find(x => x.Type == UserData.CurrencyTypes.Level).Amount,
             CurrentGameType != GameType.AI, WinnerIsUser, out _RewardPayout, out _PayoutType);

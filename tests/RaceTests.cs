@@ -1,0 +1,110 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Start, the tutorial, a race against a bot and the career (jobs 1, 2, 3 and 16).</summary>
+public class RaceTests
+{
+    [Fact]
+    public void FirstStartMakesTheProfileRunsTheTutorialAndASecondStartKeepsIt()
+    {
+        string profile = Play.NewProfile();
+        var host = Play.Start(profile);
+        Assert.True(UserData.IsTutorial);
+        Assert.Equal("J3.2 E/G", Manager.Instance.Cars[1].CData.Id);
+        Assert.Equal(new[] { "D1.5 A/T" }, UserData.User.CarList.Select(c => c.CarId));
+        Assert.Equal((1000, 25), (Play.Amount(UserData.CurrencyTypes.Gold), Play.Amount(UserData.CurrencyTypes.Diamond)));
+        Assert.Equal(54, ScreenManager.Instance.careerHolder.childCount - 1);
+        Assert.Equal(1f, ScreenManager.Instance.AssetLoadFill.fillAmount, 3);
+
+        Play.Race(host);
+        host.Do("tap Collect");
+        host.Run(1.5f);
+        Assert.Equal("WELCOME", ScreenManager.Instance.NotificationHeaderText.text);
+        int coins = Play.Amount(UserData.CurrencyTypes.Gold);
+        Assert.True(coins > 1000);
+
+        Play.Start(profile);
+        Assert.False(UserData.IsTutorial);
+        Assert.Equal(Manager.GameStatus.NotPlaying, Manager.CurrentGameStatus);
+        Assert.True(ScreenManager.Instance.PanelMenu.activeSelf);
+        Assert.Equal((coins, 1), (Play.Amount(UserData.CurrencyTypes.Gold), UserData.User._Records.CompletedAll));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void QuickRaceCountsDownRacesALowLevelBotAndPaysTheCollectedPayout()
+    {
+        var host = Play.StartInMenu();
+        int coins = Play.Amount(UserData.CurrencyTypes.Gold);
+        host.Do("tap QuickRace");
+        Assert.Equal(Manager.GameStatus.Counting, Manager.CurrentGameStatus);
+        host.Run(0.1f);
+        Assert.Equal("3", ScreenManager.Instance.GameCounter.counterText.text);
+        Assert.Contains(Manager.Instance.Cars[0].CData.Id, CarData.LowLevelCars);
+        Assert.False(ScreenManager.Instance.PanelMenu.activeSelf);
+        host.Run(3);
+        Assert.Equal(Manager.GameStatus.Started, Manager.CurrentGameStatus);
+
+        host.Do("swipe up");
+        Assert.Equal("2", ScreenManager.Instance.CurrentGear.text);
+        host.Do("swipe down");
+        Assert.Equal("1", ScreenManager.Instance.CurrentGear.text);
+        Play.Race(host, lazy: true);
+        Assert.True(ScreenManager.Instance.MatchResultLose.activeSelf);
+        Assert.NotEqual("", ScreenManager.Instance.FinishTimeUser.text);
+        Assert.NotEqual("", ScreenManager.Instance.FinishTimeOpponent.text);
+        Assert.Equal(Color.red, ScreenManager.Instance.FinishTimeUser.color);
+        host.Run(1);
+        Assert.Equal("25 COINS", Play.Text("Payout"));
+        host.Do("tap Collect");
+        Assert.Equal(coins + 25, Play.Amount(UserData.CurrencyTypes.Gold));
+        Assert.True(ScreenManager.Instance.PanelMenu.activeSelf);
+
+        Play.Tune(7);
+        int won = UserData.User._Records.Won;
+        host.Do("tap QuickRace");
+        Play.Race(host);
+        Assert.True(ScreenManager.Instance.MatchResultWin.activeSelf);
+        Assert.Equal(won + 1, UserData.User._Records.Won);
+        host.Do("tap Collect");
+        Assert.Equal(coins + 25 + 500, Play.Amount(UserData.CurrencyTypes.Gold));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void CareerTilesRaceTheirCarAndAWinAdvancesAndPaysTheStepOnce()
+    {
+        var host = Play.StartInMenu();
+        Play.Tune(7);
+        int gems = Play.Amount(UserData.CurrencyTypes.Diamond);
+        host.Do("tap Career");
+        var second = ScreenManager.Instance.careerHolder.GetChild(2);
+        Assert.True(second.Find("locked").gameObject.activeSelf);
+        host.Do("tap Race 2");
+        Assert.Equal(Manager.GameStatus.NotPlaying, Manager.CurrentGameStatus);
+
+        host.Do("tap Race 1");
+        Assert.Equal("D1.5 A/T", Manager.Instance.Cars[0].CData.Id);
+        Play.Race(host);
+        Assert.True(ScreenManager.Instance.MatchResultWin.activeSelf);
+        Assert.Equal(1, UserData.User._Records.GetCareerProgress());
+        host.Do("tap Collect");
+        Assert.Equal(gems + 5, Play.Amount(UserData.CurrencyTypes.Diamond));
+        host.Do("tap Career");
+        Assert.True(second.Find("unlocked").gameObject.activeSelf);
+        Assert.True(ScreenManager.Instance.careerHolder.GetChild(1).Find("achieved").gameObject.activeSelf);
+
+        int coins = Play.Amount(UserData.CurrencyTypes.Gold);
+        host.Do("tap Race 1");
+        Play.Race(host);
+        host.Do("tap Collect");
+        Assert.Equal(1, UserData.User._Records.GetCareerProgress());
+        Assert.Equal((gems + 5, coins + 500), (Play.Amount(UserData.CurrencyTypes.Diamond), Play.Amount(UserData.CurrencyTypes.Gold)));
+
+        host.Do("key Q");
+        Assert.Equal(54, UserData.User._Records.GetCareerProgress());
+        Assert.True(UserData.User.IsCareerFinished("D1.5 A/T"));
+        Assert.Empty(Engine.Errors);
+    }
+}
