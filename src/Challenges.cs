@@ -232,7 +232,7 @@ public class Challenges : MonoBehaviour
             if (d.TotalSeconds <= 0)
             {
                 Generate();
-                Load(true);
+                Load();
                 UserData.User.AddCurrency(UserData.CurrencyTypes.DaysAfter, 1);
             }
         }

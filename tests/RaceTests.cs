@@ -12,6 +12,7 @@ public class RaceTests
         var host = Play.Start(profile);
         Assert.True(UserData.IsTutorial);
         Assert.Equal("J3.2 E/G", Manager.Instance.Cars[1].CData.Id);
+        Assert.Equal(2, Manager.Instance.Cars[1].GasParticle.Count);
         Assert.Equal(new[] { "D1.5 A/T" }, UserData.User.CarList.Select(c => c.CarId));
         Assert.Equal((1000, 25), (Play.Amount(UserData.CurrencyTypes.Gold), Play.Amount(UserData.CurrencyTypes.Diamond)));
         Assert.Equal(54, ScreenManager.Instance.careerHolder.childCount - 1);
@@ -105,6 +106,39 @@ public class RaceTests
         host.Do("key Q");
         Assert.Equal(54, UserData.User._Records.GetCareerProgress());
         Assert.True(UserData.User.IsCareerFinished("D1.5 A/T"));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void TheRaceSceneAndHudFollowThePlayerAndABigWinSetsOffFireworks()
+    {
+        var host = Play.StartInMenu();
+        Play.Tune(7);
+        host.Do("tap QuickRace");
+        var player = Manager.Instance.Cars[1];
+        var generator = Play.Named("Background").GetComponent<BGGenerator>();
+        host.Run(4);
+        for (int i = 0; i < 3600 && player._Finish < 0; i++)
+        {
+            if (player.rpm >= player.CData.RedLine - 200)
+                host.Do("swipe up");
+            host.Frame();
+            if (i == 240)
+            {
+                Assert.Equal(player.transform.position.x + 3, Camera.main.transform.position.x, 3);
+                Assert.InRange(Manager.Instance.Cars[0].MinimapTarget.value, 0.01f, 1);
+                Assert.NotEqual(Quaternion.identity.eulerAngles, ScreenManager.Instance.RPMPointer.localRotation.eulerAngles);
+                Assert.Equal(player.rpm, player.EngineSound.engineCurrentRPM);
+                Assert.True(generator.backgrounds[1].transform.position.x > 8.2f);
+                Assert.InRange(Camera.main.transform.position.x - generator.backgrounds[1].transform.position.x, -8.2f, 8.2f);
+            }
+        }
+        Assert.True(ScreenManager.Instance.FireworkColorful.activeSelf);
+        float line = player.transform.position.x;
+        host.Run(1);
+        Assert.True(player.transform.position.x > line + 10);
+        Play.Race(host);
+        Assert.False(ScreenManager.Instance.FireworkColorful.activeSelf);
         Assert.Empty(Engine.Errors);
     }
 }

@@ -6,7 +6,7 @@ namespace UnityEngine.Android
 {
     public static class Permission
     {
-        static readonly HashSet<string> granted = new HashSet<string>();
+        internal static readonly HashSet<string> granted = new HashSet<string>();
         public static bool HasUserAuthorizedPermission(string permission) => granted.Contains(permission);
         public static void RequestUserPermission(string permission)
         {

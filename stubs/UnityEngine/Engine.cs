@@ -59,7 +59,7 @@ namespace UnityEngine
                 if (go.IsAlive && go.activeInHierarchy) Wake(go);
         }
 
-        /// <summary>Forgets the scene, the time and the input, for a new start in the same process.</summary>
+        /// <summary>Forgets the scene, the time, the input and the device's permissions, for a new start in the same process.</summary>
         public static void Reset()
         {
             objects.Clear();
@@ -70,6 +70,7 @@ namespace UnityEngine
             Time.time = 0;
             Time.frameCount = 0;
             Input.Clear();
+            Android.Permission.granted.Clear();
             loading = false;
         }
 
