@@ -157,7 +157,7 @@ public class Host
 
     static IEnumerable<T> Handlers<T>(GameObject target) => target == null ? new T[0] : target.GetComponents<T>();
 
-    /// <summary>The open panels, the texts and fields in view, and what can be tapped.</summary>
+    /// <summary>The open panels, the texts, named pictures (the shift light) and fields in view, and what can be tapped.</summary>
     void Show()
     {
         Output.WriteLine("panels: " + string.Join(", ", Shown.Where(o => o.GetComponent<Visibility>() != null || o.name.StartsWith("Panel")).Select(o => o.name)));
@@ -166,6 +166,9 @@ public class Host
             var text = o.GetComponent<Text>();
             if (text != null && text.enabled && text.text != "")
                 Output.WriteLine("  " + Path(o.transform) + ": " + text.text.Replace("\r\n", " "));
+            var light = o.GetComponent<Image>();
+            if (light != null && light.enabled && light.sprite != null && light.sprite.name != "")
+                Output.WriteLine("  " + Path(o.transform) + ": [" + light.sprite.name + "]");
             var input = o.GetComponent<InputField>();
             if (input != null)
                 Output.WriteLine("  " + Path(o.transform) + " [" + input.text + "]" + (input.interactable ? "" : " (locked)"));
