@@ -140,6 +140,7 @@ public class Dealer
             SocialInterface.AddRecord(SocialInterface.LeaderboardTypes.CarsUnlocked, UserData.User.CarList.Count - 1);
         }
         Update();        
+        Manager.Instance._UserData.Save();
     }
 
     public static void Update()

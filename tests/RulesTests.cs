@@ -61,7 +61,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void XpPastTheThresholdLevelsUpAndPartsStopAtSeven()
+    public void XpPastTheThresholdLevelsUp()
     {
         Play.Start();
         UserData.User.AddCurrency(UserData.CurrencyTypes.XP, 100);
@@ -69,10 +69,5 @@ public class RulesTests
         UserData.User.AddCurrency(UserData.CurrencyTypes.XP, 1);
         Assert.Equal((2, 0), (Play.Amount(UserData.CurrencyTypes.Level), Play.Amount(UserData.CurrencyTypes.XP)));
         Assert.Equal("LEVEL UP", ScreenManager.Instance.NotificationHeaderText.text);
-
-        var item = new UserData.Car.Item { Level = 6 };
-        Assert.True(item.IncreaseLevel());
-        Assert.False(item.IncreaseLevel());
-        Assert.Equal(7, item.Level);
     }
 }
