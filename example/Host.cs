@@ -65,11 +65,19 @@ public class Host
         }
     }
 
-    /// <summary>One frame: the next piece of input, then the engine's frame.</summary>
+    /// <summary>One frame: the next piece of input, then the engine's frame. An exception in a handler
+    /// is logged and the game goes on, as Unity's event system does.</summary>
     public void Frame()
     {
-        if (frames.Count > 0)
-            frames.Dequeue()?.Invoke();
+        try
+        {
+            if (frames.Count > 0)
+                frames.Dequeue()?.Invoke();
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+        }
         Engine.Step(FrameTime);
     }
 

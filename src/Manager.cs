@@ -66,7 +66,7 @@ public class Manager : MonoBehaviour
 
         ScreenManager.Instance.UserRematch.onClick.AddListener(() =>
         {
-            ScreenManager.Instance.OpponentWaiting.text = "Waiting response from " + ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>().text;
+            ScreenManager.Instance.OpponentWaiting.text = "Waiting response from " + ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>(true).text;
             ScreenManager.Instance.OpponentWaiting.transform.parent.gameObject.SetActive(true);
             SendNetworkMessage(new NetworkMessage()
             {
@@ -351,6 +351,8 @@ public class Manager : MonoBehaviour
             StopCoroutine(fakeMatchListener);
         }
 
+        // Leaving a race stops it, so it doesn't run on behind the menu to a result.
+        CurrentGameStatus = GameStatus.NotPlaying;
         ScreenManager.Instance.Game(false);
 
         if (Network.IsConnected)
@@ -423,7 +425,7 @@ public class Manager : MonoBehaviour
         if (!fbNameReceived)
         {
             ScreenManager.Instance.OnlineUsername.transform.Find("icon").gameObject.SetActive(false);
-            ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>().text = Username;
+            ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>(true).text = Username;
         }
 
         StartMatch();
@@ -526,6 +528,7 @@ public class Manager : MonoBehaviour
         }
         else
         {
+            ScreenManager.Instance.PanelMatchFound.Open(false);
             StartGame(false);
         }
     }
@@ -593,7 +596,7 @@ public class Manager : MonoBehaviour
             case MessageTypes.FacebookName:
                 JsonUtility.FromJsonOverwrite(message.message, _facebookname);
                 Debug.Log("Facebook name received: " + _facebookname._Name);
-                ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>().text = _facebookname._Name;
+                ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>(true).text = _facebookname._Name;
                 StartCoroutine(LoadFacebookImage());
                 fbNameReceived = true;
                 break;
@@ -666,7 +669,7 @@ public class Manager : MonoBehaviour
                 }
                 else
                 {
-                    ScreenManager.Instance.OpponentRematch.text = ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>().text + " wants to rematch.";
+                    ScreenManager.Instance.OpponentRematch.text = ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>(true).text + " wants to rematch.";
                 }
                 break;
         }
@@ -944,7 +947,7 @@ public class Manager : MonoBehaviour
         if (Network.IsInLobby)
         {
             ScreenManager.Instance.OpponentName.gameObject.SetActive(true);
-            ScreenManager.Instance.OpponentName.GetComponentInChildren<Text>().text = ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>().text;
+            ScreenManager.Instance.OpponentName.GetComponentInChildren<Text>(true).text = ScreenManager.Instance.OnlineUsername.GetComponentInChildren<Text>().text;
             Transform OnlineUsernameIcon = ScreenManager.Instance.OnlineUsername.transform.Find("icon");
             ScreenManager.Instance.OpponentName.Find("icon").gameObject.SetActive(OnlineUsernameIcon.gameObject.activeSelf);
             ScreenManager.Instance.OpponentName.Find("icon").GetComponent<Image>().sprite = OnlineUsernameIcon.GetComponent<Image>().sprite;

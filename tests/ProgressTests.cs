@@ -188,9 +188,11 @@ public class ProgressTests
         host.Do("tap QuickRace");
         Assert.Equal(0, music.volume);
         host.Do("tap ExitRace");
-        host.Run(0.1f);
+        Assert.Equal(1, music.volume);
+        host.Run(30);
         Assert.True(ScreenManager.Instance.PanelMenu.activeSelf);
-        host.Run(SoundManager.Instance.Musics[0].length);
+        Assert.False(ScreenManager.Instance.PanelRaceFinished.activeSelf);
+        host.Run(SoundManager.Instance.Musics[0].length - 30);
         Assert.Equal(SoundManager.Instance.Musics[1], music.clip);
     }
 
