@@ -166,7 +166,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.Where(c => c.IsAlive).OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => c.IsAlive && type.IsInstanceOfType(c));
         public T[] GetComponents<T>() => components.Where(c => c.IsAlive).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -204,7 +203,6 @@ namespace UnityEngine
         internal override bool IsAlive => !destroyed && gameObject != null && !gameObject.destroyed;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
@@ -244,7 +242,6 @@ namespace UnityEngine
         {
             if (routine != null) routine.stopped = true;
         }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class Transform : Component, IEnumerable
@@ -292,11 +289,9 @@ namespace UnityEngine
             get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
             set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
         public Vector3 InverseTransformPoint(Vector3 point) => point - position;
-        public Vector3 TransformPoint(Vector3 point) => point + position;
 
         /// <summary>Finds a child by name, or by a path of names separated by '/'; inactive ones too.</summary>
         public Transform Find(string path)
@@ -320,7 +315,6 @@ namespace UnityEngine
             get { return localPosition; }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
-        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
 
         /// <summary>Bottom left, top left, top right, bottom right, around the centre pivot.</summary>
         public void GetWorldCorners(Vector3[] corners)

@@ -72,7 +72,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception e)
         {
@@ -162,7 +161,6 @@ namespace UnityEngine
         public AudioClip clip;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = clip != null || isPlaying;
-        public void Stop() => isPlaying = false;
         public void PlayOneShot(AudioClip clip, float volumeScale = 1) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1) { }
     }

@@ -102,17 +102,8 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) ? Convert.ToString(v) : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0) => values.TryGetValue(key, out var v) ? Convert.ToSingle(v) : defaultValue;
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) ? Convert.ToInt32(v) : defaultValue;
-        public static bool HasKey(string key) => values.ContainsKey(key);
         public static void SetString(string key, string value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
-        public static void SetInt(string key, int value) => Set(key, value);
-
-        public static void DeleteAll()
-        {
-            values.Clear();
-            Save();
-        }
 
         public static void Save()
         {

@@ -17,7 +17,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
         public void RemoveListener(UnityAction call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke()
         {
             foreach (var call in calls.ToList()) call();
@@ -47,7 +46,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public Vector2 position, pressPosition, delta;
+        public Vector2 delta;
     }
 
     public class EventSystem : MonoBehaviour
