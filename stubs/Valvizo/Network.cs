@@ -34,7 +34,7 @@ namespace Valvizo
         const int SendTimeoutMs = 2000;
         const int PingIntervalMs = 1000;
 
-        /// <summary>"host" or "host:port" ("[v6]:port" for IPv6); trimmed when connecting.</summary>
+        /// <summary>"host" or "host:port"; trimmed when connecting.</summary>
         public static string Host;
 
         /// <summary>The name given to the last Login.</summary>
@@ -205,54 +205,15 @@ namespace Valvizo
 
         static bool TryParseHost(string text, out string host, out int port, out string error)
         {
-            host = (text ?? "").Trim();
+            string[] parts = (text ?? "").Trim().Split(':');
+            host = parts[0];
             port = DefaultPort;
             error = null;
-            string portText = null;
-
-            if (host.StartsWith("[", StringComparison.Ordinal))
-            {
-                int end = host.IndexOf(']');
-                if (end < 0)
-                {
-                    error = "bad server host: " + host;
-                    return false;
-                }
-                string rest = host.Substring(end + 1).Trim();
-                host = host.Substring(1, end - 1);
-                if (rest.Length > 0)
-                {
-                    if (rest[0] != ':')
-                    {
-                        error = "bad server host: " + text.Trim();
-                        return false;
-                    }
-                    portText = rest.Substring(1);
-                }
-            }
-            else
-            {
-                int colon = host.IndexOf(':');
-                if (colon >= 0 && colon == host.LastIndexOf(':'))
-                {
-                    portText = host.Substring(colon + 1);
-                    host = host.Substring(0, colon).Trim();
-                }
-            }
-
             if (host.Length == 0)
-            {
                 error = "no server host set";
-                return false;
-            }
-            if (portText != null &&
-                (!int.TryParse(portText.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out port)
-                 || port < 1 || port > 65535))
-            {
-                error = "bad server port: " + portText.Trim();
-                return false;
-            }
-            return true;
+            else if (parts.Length > 2 || parts.Length == 2 && !int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out port))
+                error = "bad server address: " + text.Trim();
+            return error == null;
         }
 
         /// <summary>One connection: a reader thread, a ping thread and a locked writer.</summary>
