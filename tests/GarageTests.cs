@@ -26,6 +26,13 @@ public class GarageTests
         Assert.True(Dealt("D1.5 A/T").Find("select").gameObject.activeSelf);
         Assert.True(Dealt("L1.5 G/K").Find("unlock").gameObject.activeSelf);
         Assert.Equal("X500", Dealt("L1.5 G/K").Find("holder/cost").GetComponent<Text>().text);
+        var far = Dealt("J4.0 U/A");
+        far.position = new Vector3(5000, 540, 0);
+        host.Run(0.2f);
+        Assert.False(far.gameObject.activeSelf);
+        far.position = new Vector3(960, 540, 0);
+        host.Run(0.2f);
+        Assert.True(far.gameObject.activeSelf);
 
         host.Do("tap L1.5 GK/unlock");
         host.Do("tap D1.6 EF/unlock");

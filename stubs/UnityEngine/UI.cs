@@ -118,10 +118,7 @@ namespace UnityEngine.UI
         public float value;
     }
 
-    public class ScrollRect : MonoBehaviour
-    {
-        public RectTransform content;
-    }
+    public class ScrollRect : MonoBehaviour { }
 
     public class LayoutElement : MonoBehaviour { }
     public class GridLayoutGroup : MonoBehaviour { }
