@@ -12,11 +12,21 @@ using Type = Challenges.Challenge.Type;
 /// <summary>Challenges, shop, videos, Facebook, achievements, sound, notices and the self-checks (jobs 9 to 15 and 18).</summary>
 public class ProgressTests
 {
-    static void SetChallenges(Challenges.Challenge first, Challenges.Challenge second)
+    /// <summary>What the game logs while the action runs.</summary>
+    static string Logged(Action action)
     {
-        PlayerPrefs.SetString("challenge0", JsonUtility.ToJson(first));
-        PlayerPrefs.SetString("challenge1", JsonUtility.ToJson(second));
-        Manager.Instance._Challenges.Load();
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString();
     }
 
     [Fact]
@@ -30,7 +40,9 @@ public class ProgressTests
         Assert.Contains(first.ChallengeType, firstPool);
         Assert.DoesNotContain(second.ChallengeType, firstPool);
 
-        SetChallenges(new Challenges.Challenge(Type.CompleteXQuickRaces, 2), new Challenges.Challenge(Type.PlayGameForXMinutes, 1));
+        PlayerPrefs.SetString("challenge0", JsonUtility.ToJson(new Challenges.Challenge(Type.CompleteXQuickRaces, 2)));
+        PlayerPrefs.SetString("challenge1", JsonUtility.ToJson(new Challenges.Challenge(Type.PlayGameForXMinutes, 1)));
+        Manager.Instance._Challenges.Load();
         Assert.Equal("COMPLETE 2 QUICK RACES", Play.Text("Challenge0"));
         host.Do("tap QuickRace");
         Play.Race(host, lazy: true);
@@ -160,15 +172,14 @@ public class ProgressTests
         Play.Start(profile);
         var saved = JsonUtility.FromJson<SocialInterface.UserAchievements>(PlayerPrefs.GetString("achievements"));
         Assert.Equal(won + 1, saved.saved.Find(a => a.type == SocialInterface.AchievementTypes.Win5Races).count);
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
         host = new Host();
-        host.Do("tap Achievements");
-        host.Do("tap Leaderboards");
-        Console.SetOut(console);
-        Assert.Contains("ACHIEVEMENT_ID_WIN_1ST_RACE 100%", output.ToString());
-        Assert.Contains("LEADERBOARD_ID_RACES_WON " + (won + 1), output.ToString());
+        string shown = Logged(() =>
+        {
+            host.Do("tap Achievements");
+            host.Do("tap Leaderboards");
+        });
+        Assert.Contains("ACHIEVEMENT_ID_WIN_1ST_RACE 100%", shown);
+        Assert.Contains("LEADERBOARD_ID_RACES_WON " + (won + 1), shown);
     }
 
     [Fact]
@@ -225,15 +236,14 @@ public class ProgressTests
     public void SelfChecks()
     {
         var host = Play.StartInMenu();
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
-        RaceCosts.TestCase();
-        SocialInterface.TestCase();
-        Console.SetOut(console);
-        Console.Write(output);
-        Assert.DoesNotContain("Error:", output.ToString());
-        Assert.Contains("Achievement unlocked: J35UAWinsx5", output.ToString());
+        string log = Logged(() =>
+        {
+            RaceCosts.TestCase();
+            SocialInterface.TestCase();
+        });
+        Console.Write(log);
+        Assert.DoesNotContain("Error:", log);
+        Assert.Contains("Achievement unlocked: J35UAWinsx5", log);
         Assert.Equal(54, UserData.User._Records.GetCareerProgress());
 
         var line = Play.Named("Line").GetComponent<LineRenderer>();
