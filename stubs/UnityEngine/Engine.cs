@@ -256,8 +256,11 @@ namespace UnityEngine
                 }
                 else if (o is Component c)
                 {
-                    if (c is MonoBehaviour m && m.awoken && m.isActiveAndEnabled) Call(m, "OnDisable");
-                    if (c is MonoBehaviour m2 && m2.awoken) Call(m2, "OnDestroy");
+                    if (c is MonoBehaviour m && m.awoken)
+                    {
+                        if (m.isActiveAndEnabled) Call(m, "OnDisable");
+                        Call(m, "OnDestroy");
+                    }
                     c.destroyed = true;
                     c.gameObject.components.Remove(c);
                 }

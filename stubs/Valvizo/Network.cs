@@ -68,8 +68,6 @@ namespace Valvizo
         public static event Action<P2PMessage> OnRelayMessage;
         public static event Action OnLogout;
 
-        static UnityEngine.MonoBehaviour Owner { get; set; }
-
         // The connection in use; null when logged out. Only the game thread changes it.
         static Session current;
 
@@ -78,9 +76,9 @@ namespace Valvizo
         static readonly ConcurrentQueue<(Session session, Action action)> inbox =
             new ConcurrentQueue<(Session session, Action action)>();
 
+        /// <summary>Nothing to set up: events are raised from Update, which the owner calls each frame.</summary>
         public static void Initialize(UnityEngine.MonoBehaviour owner)
         {
-            Owner = owner;
         }
 
         /// <summary>Connects to Host and logs in; answers with OnLoginSuccess or OnLoginFailed.</summary>
