@@ -109,15 +109,28 @@ public class Host
             ?? all.FirstOrDefault(c => c.GetComponentInChildren<Text>()?.text == name);
     }
 
+    /// <summary>The panels that cover the whole screen while open and take the taps aimed at what they cover.</summary>
+    static readonly string[] Covers = { "PanelAssetLoad", "PanelLoading", "PanelWaiting" };
+
+    static GameObject Cover(Component target) => target == null ? null : Shown.FirstOrDefault(o => Covers.Contains(o.name) && !Within(target.transform, o.transform));
+
+    static bool Within(Transform t, Transform panel) => t != null && (t == panel || Within(t.parent, panel));
+
     void Tap(string name)
     {
         var button = Named<Button>(name);
+        var toggle = Named<Toggle>(name);
+        var cover = Cover((Component)button ?? toggle);
+        if (cover != null)
+        {
+            Output.WriteLine(name + " is covered by " + cover.name);
+            return;
+        }
         if (button != null && button.interactable)
         {
             button.onClick.Invoke();
             return;
         }
-        var toggle = Named<Toggle>(name);
         if (toggle != null && toggle.interactable)
         {
             toggle.isOn = !toggle.isOn;
@@ -181,7 +194,7 @@ public class Host
             if (input != null)
                 Output.WriteLine("  " + Path(o.transform) + " [" + input.text + "]" + (input.interactable ? "" : " (locked)"));
         }
-        var taps = Shown.Where(o => o.GetComponent<Button>() != null && o.GetComponent<Button>().interactable || o.GetComponent<Toggle>() != null)
+        var taps = Shown.Where(o => (o.GetComponent<Button>() != null && o.GetComponent<Button>().interactable || o.GetComponent<Toggle>() != null) && Cover(o.transform) == null)
             .Select(o => o.GetComponent<Toggle>() != null ? o.name + (o.GetComponent<Toggle>().isOn ? " (on)" : " (off)") : o.name).ToList();
         Output.WriteLine("tap: " + string.Join(", ", taps.Distinct()));
     }

@@ -132,6 +132,7 @@ public class Dealer
 
         if (vid.Value >= Manager.Instance._CarData.CData.CarList.Find(x => x.Id == LastInteractedItem).ToUnlock.Amount)
         {
+            Manager.Instance._Challenges.MakeProgress(Challenges.Challenge.Type.UnlockXCars, 1);
             UserData.User.CarList.Add(new UserData.Car(LastInteractedItem));
 
             //increase Achievement - Unlock Cars

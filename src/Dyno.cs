@@ -53,6 +53,7 @@ public class Dyno : MonoBehaviour
 		// Amount <= 1 means a pull needs at least 2 gems, which matches the 2 taken below.
 		if (User.Currencies.Find(x => x.Type == CurrencyTypes.Diamond).Amount <= 1)
 		{
+			ScreenManager.Instance.OnNotifOk = null;
 			ScreenManager.Instance.ShowNotification("Not enough gems!", "You need 2 gems to use Dyno.");
 			return;
 		}

@@ -159,7 +159,7 @@ public class Manager : MonoBehaviour
                 _CarData.LoadCar(ref Cars[0], specificCar, false, 1.0f, true, false);
             }
 
-            Cars[0].UData = new UserData.Car(Cars[0].CData.Id);
+            var botCar = new UserData.Car(Cars[0].CData.Id);
 
             if (UserData.User.Currencies.Find(x => x.Type == UserData.CurrencyTypes.Level).Amount >= 3)
             {
@@ -167,9 +167,10 @@ public class Manager : MonoBehaviour
                 // integer Random.Range excludes its upper bound 7.
                 for (int y = 0; y < 6; y++)
                 {
-                    Cars[0].UData.Items[y].Level = UnityEngine.Random.Range(1, 7);
+                    botCar.Items[y].Level = UnityEngine.Random.Range(1, 7);
                 }
             }
+            Cars[0].UData = botCar;
         }
 
         for (int x = 0; x < 2; x++)
@@ -307,6 +308,7 @@ public class Manager : MonoBehaviour
         fbNameReceived = false;
         if (UserData.User.Currencies.Find(x => x.Type == UserData.CurrencyTypes.Diamond).Amount < 1)
         {
+            ScreenManager.Instance.OnNotifOk = null;
             ScreenManager.Instance.ShowNotification("Not enough gems!", "You need 1 gem to play online.");
             return;
         }
@@ -353,6 +355,7 @@ public class Manager : MonoBehaviour
 
         // Leaving a race stops it, so it doesn't run on behind the menu to a result.
         CurrentGameStatus = GameStatus.NotPlaying;
+        Career.Active = false;
         ScreenManager.Instance.Game(false);
 
         if (Network.IsConnected)
@@ -374,6 +377,7 @@ public class Manager : MonoBehaviour
         {
             StopCoroutine(fakeMatchListener);
         }
+        ScreenManager.Instance.OnNotifOk = null;
         ScreenManager.Instance.ShowNotification("Connection failed.", "You may have not an internet connection or the server is on maintenance.");
     }
     void OnLobbyJoined(bool Value)
@@ -913,7 +917,7 @@ public class Manager : MonoBehaviour
 
         if (WinnerIsUser)
         {
-            SocialInterface.IncreaseMultipleAchievement(new string[] { "Win", "st", "Race" });
+            SocialInterface.IncreaseMultipleAchievement(new string[] { "Win", "st", "Race" }, "Online");
             SocialInterface.IncreaseMultipleAchievement(new string[] { CarIdWithoutSpacesOrPoints + "Wins" });
         }
 
@@ -991,9 +995,9 @@ public class Manager : MonoBehaviour
             UserData.Blocker[1]--;
         }
 
-        // A career reward is only paid for winning the current step (UserWin is set for it alone).
-        // Losses, replays and non-career races use the level-based cost table.
-        if (!Career.Active || !WinnerIsUser || UserWin == null)
+        // A career reward is only paid for a win. Losses and non-career races use the level-based
+        // cost table.
+        if (!Career.Active || !WinnerIsUser)
         {
             RaceCosts.GetCost(UserData.User.Currencies.Find(x => x.Type == UserData.CurrencyTypes.Level).Amount,
             CurrentGameType != GameType.AI, WinnerIsUser, out _RewardPayout, out _PayoutType);
@@ -1003,13 +1007,13 @@ public class Manager : MonoBehaviour
             _RewardPayout = Career.GetReward(out _PayoutType);
         }
 
-        // Career mode lasts for one race only.
-        Career.Active = false;
-
-        if (WinnerIsUser)
+        if (WinnerIsUser && Career.Active)
         {
             UserWin?.Invoke();
         }
+
+        // Career mode lasts for one race only.
+        Career.Active = false;
 
         RewardPayout = _RewardPayout;
         ScreenManager.Instance.PayoutCoin.SetActive(_PayoutType == RaceCosts.Cost.CostType.Gold);

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The loading label: up to three dots follow its text, one more every 0.3 s.
+/// The loading label: up to three dots follow its text, one more every 0.3 s, each time it is shown.
 /// </summary>
 public class TextThreeDot : MonoBehaviour
 {
@@ -11,9 +11,15 @@ public class TextThreeDot : MonoBehaviour
     private string label;
     private int dots;
 
-    private System.Collections.IEnumerator Start()
+    private void OnEnable()
     {
+        // Hiding stops the dots wherever they were, so the label is read back without them.
         label = text.text.TrimEnd('.');
+        StartCoroutine(Dots());
+    }
+
+    private System.Collections.IEnumerator Dots()
+    {
         while (true)
         {
             dots = (dots + 1) % 4;

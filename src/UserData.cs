@@ -349,7 +349,9 @@ public class UserData
     public TenMatchType _TenMatchType;
     public System.Collections.IEnumerator CheckTenMatch(bool IsTutorial)
     {
-
+        // The count as this race left it: with races chained by RaceAgain, later ones move it on
+        // before the menu is back.
+        int completed = _Records.CompletedAll;
         while (ScreenManager.Instance.PanelMenu.activeSelf == false) yield return new WaitForEndOfFrame();
 
         if (IsTutorial == true)
@@ -362,7 +364,7 @@ public class UserData
         if (User.HasPurchasedTheGame == false)
         {
             // Shows the remove-ads prompt every third race of this session, including at 0.
-            if (((_Records.CompletedAll - CurrentRaces) % 3) == 0)
+            if (((completed - CurrentRaces) % 3) == 0)
             {
                 ScreenManager.Instance.RemoveAdsAnimator.SetTrigger("Appear");
                 Manager.Instance.StartCoroutine(HideRemoveAds());
@@ -374,7 +376,7 @@ public class UserData
 
         // On every tenth completed race, shows the current offer and advances the rotation Coin to
         // Gem to VideoAd and back to Coin.
-        if (_Records.CompletedAll % 10 == 0)
+        if (completed % 10 == 0)
         {
             switch (_TenMatchType)
             {

@@ -4,12 +4,19 @@ using UnityEngine.UI;
 using Xunit;
 using static UserData.CurrencyTypes;
 
-/// <summary>The dealer, upgrades, gauge shop, dyno and scroll-snap pages (jobs 5 to 8 and 17).</summary>
+/// <summary>The dealer, upgrades, gauge shop, dyno, scroll-snap pages and loading dots (jobs 5 to 8 and 17).</summary>
 public class GarageTests
 {
     static void Balance(UserData.CurrencyTypes type, int amount) => UserData.User.AddCurrency(type, amount - Play.Amount(type));
 
     static Transform Dealt(string id) => ScreenManager.Instance.DealerHolder.Find(id.Replace("/", ""));
+
+    /// <summary>Drags the dealer list until the car's entry stands in the middle of the screen.</summary>
+    static void Reach(Host host, string id)
+    {
+        host.Do("drag DealerView " + (int)(960 - Dealt(id).position.x));
+        host.Run(0.1f);
+    }
 
     static bool Owned(string id) => UserData.User.CarList.Exists(c => c.CarId == id);
 
@@ -26,15 +33,12 @@ public class GarageTests
         Assert.True(Dealt("D1.5 A/T").Find("select").gameObject.activeSelf);
         Assert.True(Dealt("L1.5 G/K").Find("unlock").gameObject.activeSelf);
         Assert.Equal("X500", Dealt("L1.5 G/K").Find("holder/cost").GetComponent<Text>().text);
-        var far = Dealt("J4.0 U/A");
-        far.position = new Vector3(5000, 540, 0);
-        host.Run(0.2f);
-        Assert.False(far.gameObject.activeSelf);
-        far.position = new Vector3(960, 540, 0);
-        host.Run(0.2f);
-        Assert.True(far.gameObject.activeSelf);
+        Assert.False(Dealt("D1.6 E/F").gameObject.activeSelf);
 
         host.Do("tap L1.5 GK/unlock");
+        Reach(host, "D1.6 E/F");
+        Assert.True(Dealt("D1.6 E/F").gameObject.activeSelf);
+        Assert.False(Dealt("D1.5 A/T").gameObject.activeSelf);
         host.Do("tap D1.6 EF/unlock");
         Assert.Equal((coins - 500, gems - 15), (Play.Amount(Gold), Play.Amount(Diamond)));
         Assert.True(Owned("L1.5 G/K") && Owned("D1.6 E/F"));
@@ -45,9 +49,14 @@ public class GarageTests
         var menuCar = ScreenManager.Instance.UserCar;
         var sound = menuCar.EngineSound;
         UserData.User.CarList[1].Items[0].Level = 3;
+        Reach(host, "L1.5 G/K");
         host.Do("tap L1.5 GK/select");
         host.Run(0.1f);
         Assert.Equal(("L1.5 G/K", 1), (menuCar.CData.Id, UserData.User.CurrentCar));
+        host.Do("tap CloseDealer");
+        host.Do("tap Dealer");
+        host.Run(1);
+        Assert.Equal(287, Play.Named("DealerView").transform.InverseTransformPoint(Dealt("L1.5 G/K").position).x, 1);
         Assert.False(sound);
         Assert.True(menuCar.EngineSound);
         Assert.Equal(menuCar.CData.Limiter, menuCar.EngineSound.maxRPMLimit);
@@ -120,11 +129,14 @@ public class GarageTests
     public void ADynoPullTakesTwoGemsPlotsTheCurveShowsTheHpAndCoastsDown()
     {
         var host = Play.StartInMenu();
+        Play.DeclineVideoDeal(host);
         Balance(Diamond, 1);
+        int coins = Play.Amount(Gold);
         host.Do("tap Dyno");
         host.Do("tap StartPull");
         Assert.Equal(("Not enough gems!", 1), (ScreenManager.Instance.NotificationHeaderText.text, Play.Amount(Diamond)));
         host.Do("tap NotifOk");
+        Assert.Equal(coins, Play.Amount(Gold));
 
         Balance(Diamond, 10);
         var roller = Play.Named("DynoRollerRear");
@@ -175,6 +187,20 @@ public class GarageTests
         Assert.Equal(1, pages.CurrentIndex);
         host.Do("drag Pages 300");
         Assert.Equal(0, pages.CurrentIndex);
+
+        // The loading dots run on every opening of the loading panel.
+        var loading = ScreenManager.Instance.PanelLoading;
+        var label = loading.GetComponentInChildren<Text>(true);
+        for (int i = 0; i < 2; i++)
+        {
+            loading.Open(true);
+            host.Run(0.2f);
+            string dots = label.text;
+            host.Run(0.3f);
+            Assert.NotEqual(dots, label.text);
+            Assert.StartsWith("LOADING", label.text);
+            loading.Close();
+        }
         Assert.Empty(Engine.Errors);
     }
 
@@ -189,6 +215,7 @@ public class GarageTests
         Assert.Equal(("COIN SHOP", 499), (ScreenManager.Instance.ShopHeader.text, Play.Amount(Gold)));
         host.Do("tap CloseShop");
         Balance(Diamond, 14);
+        Reach(host, "D1.6 E/F");
         host.Do("tap D1.6 EF/unlock");
         Assert.Equal(("GEM SHOP", 14), (ScreenManager.Instance.ShopHeader.text, Play.Amount(Diamond)));
         host.Do("tap CloseShop");
@@ -197,6 +224,7 @@ public class GarageTests
         foreach (var (id, type) in new[] { ("D1.6 E/G", Level), ("D1.6 A/T", Challenge), ("L1.5 Z/F", DaysAfter) })
         {
             int cost = Manager.Instance._CarData.CData.CarList.Find(c => c.Id == id).ToUnlock.Amount;
+            Reach(host, id);
             host.Do("tap " + id.Replace("/", "") + "/unlock");
             Assert.False(Owned(id) || ScreenManager.Instance.PanelShop.activeSelf);
             Balance(type, cost);
@@ -206,12 +234,16 @@ public class GarageTests
         }
 
         host.Run(1.5f);
+        PlayerPrefs.SetString("challenge1", JsonUtility.ToJson(new Challenges.Challenge(Challenges.Challenge.Type.UnlockXCars, 2)));
+        Manager.Instance._Challenges.Load();
+        Reach(host, "L1.5 Z/E");
         host.Do("tap L1.5 ZE/unlock");
         host.Do("tap L1.5 ZE/unlock");
         Assert.Equal("1", Dealt("L1.5 Z/E").Find("video/cost").GetComponent<Text>().text);
         Assert.False(Owned("L1.5 Z/E"));
         host.Do("tap L1.5 ZE/unlock");
         Assert.True(Owned("L1.5 Z/E"));
+        Assert.Equal("%50", Play.Text("Challenge1Percent"));
         host.Run(1.5f);
         host = Play.StartInMenu(profile);
         Assert.True(Owned("L1.5 Z/E"));

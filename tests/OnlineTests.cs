@@ -30,12 +30,16 @@ public class OnlineTests
         Assert.True(done());
     }
 
-    static Host StartOnline(int port)
+    static Host StartOnline(int port, bool declineVideoDeal = false)
     {
         var host = Play.StartInMenu();
+        if (declineVideoDeal)
+            Play.DeclineVideoDeal(host);
         Network.Host = "127.0.0.1:" + port;
         host.Do("type UsernameInput ONE");
+        // The first FindMatch asks for the internet permission and searches for no one.
         host.Do("tap FindMatch");
+        host.Do("tap CancelWaiting");
         host.Do("tap FindMatch");
         return host;
     }
@@ -70,6 +74,7 @@ public class OnlineTests
             var errors = rival.StandardError.ReadToEndAsync();
             rival.StandardInput.WriteLine("wait 4\ntap FacebookLogin\ntap FacebookLogin\nwait 0.5\ntap FindMatch");
             var host = StartOnline(relay.Port);
+            Play.Tune(7);
             int gems = Play.Amount(UserData.CurrencyTypes.Diamond);
             var records = UserData.User._Records;
             int raced = records.CompletedOnline;
@@ -87,7 +92,9 @@ public class OnlineTests
 
             rival.StandardInput.WriteLine("wait 1\nshow\ntap UserRematch");
             Live(host, 5, () => ScreenManager.Instance.OpponentRematch.text == "Second Player wants to rematch.");
+            Assert.True(ScreenManager.Instance.MatchResultWin.activeSelf && Manager.Instance.RewardPayout > 0);
             host.Do("tap UserRematch");
+            Assert.Equal(gems - 1 + Manager.Instance.RewardPayout, Play.Amount(UserData.CurrencyTypes.Diamond));
             Live(host, 15, () => Manager.CurrentGameStatus == Manager.GameStatus.Started);
             rival.StandardInput.WriteLine("quit");
             Live(host, 5, () => Manager.CurrentGameType == Manager.GameType.FakeOnline);
@@ -118,6 +125,12 @@ public class OnlineTests
     {
         using var relay = Relay.Start(0);
         var host = StartOnline(relay.Port);
+        // The waiting panel covers the button, so no second search runs on after the cancel.
+        host.Do("tap FindMatch");
+        host.Do("tap CancelWaiting");
+        host.Run(16);
+        Assert.False(ScreenManager.Instance.PanelMatchFound.activeSelf);
+        host.Do("tap FindMatch");
         int gems = Play.Amount(UserData.CurrencyTypes.Diamond);
         Live(host, 5, () => Network.IsConnected);
         host.Run(14);
@@ -137,9 +150,12 @@ public class OnlineTests
         int port;
         using (var relay = Relay.Start(0))
             port = relay.Port;
-        var host = StartOnline(port);
+        var host = StartOnline(port, declineVideoDeal: true);
+        int coins = Play.Amount(UserData.CurrencyTypes.Gold);
         Live(host, 5, () => ScreenManager.Instance.PanelNotification.activeSelf);
         Assert.Equal("Connection failed.", ScreenManager.Instance.NotificationHeaderText.text);
+        host.Do("tap NotifOk");
+        Assert.Equal(coins, Play.Amount(UserData.CurrencyTypes.Gold));
         host.Run(16);
         Assert.False(ScreenManager.Instance.PanelWaiting.activeSelf || ScreenManager.Instance.PanelMatchFound.activeSelf);
         Assert.Empty(Engine.Errors);

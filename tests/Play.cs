@@ -78,6 +78,16 @@ public static class Play
         Assert.True(ScreenManager.Instance.PanelRaceFinished.activeSelf);
     }
 
+    /// <summary>The ten-match video deal shown, as after a tenth race, and closed.</summary>
+    public static void DeclineVideoDeal(Host host)
+    {
+        UserData.User._TenMatchType = UserData.TenMatchType.VideoAd;
+        UserData.User._Records.CompletedAll = 10;
+        Manager.Instance.StartCoroutine(UserData.User.CheckTenMatch(false));
+        Assert.Equal("VIDEO DEAL", ScreenManager.Instance.NotificationHeaderText.text);
+        host.Do("tap NotifClose");
+    }
+
     /// <summary>Every part of the current car at the level given, so that it outruns the bots.</summary>
     public static void Tune(int level)
     {

@@ -105,6 +105,10 @@ public class ProgressTests
             host.Frame();
             return ScreenManager.Instance.NotificationHeaderText.text;
         }
+        // Races 29 and 30 chained by RaceAgain: each check waits for the menu and reads its own race.
+        ScreenManager.Instance.PanelMenu.Open(false);
+        Offer(29);
+        ScreenManager.Instance.PanelMenu.Open(true);
         Assert.Equal("COIN SPECIAL", Offer(30));
         Assert.Equal("Appear", ScreenManager.Instance.RemoveAdsAnimator.lastTrigger);
         int coins = Play.Amount(UserData.CurrencyTypes.Gold), gems = Play.Amount(UserData.CurrencyTypes.Diamond);
@@ -161,6 +165,8 @@ public class ProgressTests
     {
         string profile = Play.NewProfile();
         var host = Play.StartInMenu(profile);
+        // The service keeps what earlier tests reported in this process.
+        PlayGamesPlatform.Instance.Achievements.Clear();
         Play.Tune(7);
         int won = UserData.User._Records.Won;
         host.Do("tap QuickRace");
@@ -168,6 +174,7 @@ public class ProgressTests
         Assert.Equal(won + 1, UserData.User._Records.Won);
         Assert.Equal(won + 1, PlayGamesPlatform.Instance.Scores["LEADERBOARD_ID_RACES_WON"]);
         Assert.Contains("ACHIEVEMENT_ID_WIN_1ST_RACE", PlayGamesPlatform.Instance.Achievements.Keys);
+        Assert.DoesNotContain("ACHIEVEMENT_ID_WIN_1ST_ONLINE_RACE", PlayGamesPlatform.Instance.Achievements.Keys);
 
         Play.Start(profile);
         var saved = JsonUtility.FromJson<SocialInterface.UserAchievements>(PlayerPrefs.GetString("achievements"));
@@ -188,6 +195,7 @@ public class ProgressTests
         string profile = Play.NewProfile();
         var host = Play.StartInMenu(profile);
         var music = SoundManager.Instance.MusicPlayer;
+        Assert.True(music.clip == SoundManager.Instance.Musics[0] && music.isPlaying);
         host.Do("tap Sound");
         Assert.Equal(0, SoundManager.CurrentSoundVolume);
         Play.Start(profile);

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -70,6 +71,13 @@ public class RaceTests
         Assert.Equal(won + 1, UserData.User._Records.Won);
         host.Do("tap Collect");
         Assert.Equal(coins + 25 + 500, Play.Amount(UserData.CurrencyTypes.Gold));
+
+        // From level 3 the bot's parts have levels, and its car counts them.
+        UserData.User.AddCurrency(UserData.CurrencyTypes.Level, 3 - Play.Amount(UserData.CurrencyTypes.Level));
+        host.Do("tap QuickRace");
+        var bot = Manager.Instance.Cars[0];
+        Assert.True(bot.UData.TotalUpgrade() > 0);
+        Assert.Equal(bot.UData.TotalUpgrade(), typeof(GameCar).GetField("TotalUpgrades", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bot));
         Assert.Empty(Engine.Errors);
     }
 
@@ -87,6 +95,7 @@ public class RaceTests
 
         host.Do("tap Race 1");
         Assert.Equal("D1.5 A/T", Manager.Instance.Cars[0].CData.Id);
+        Assert.False(ScreenManager.Instance.careerPanel.gameObject.activeInHierarchy);
         Play.Race(host);
         Assert.True(ScreenManager.Instance.MatchResultWin.activeSelf);
         Assert.Equal(1, UserData.User._Records.GetCareerProgress());
@@ -101,11 +110,37 @@ public class RaceTests
         Play.Race(host);
         host.Do("tap Collect");
         Assert.Equal(1, UserData.User._Records.GetCareerProgress());
-        Assert.Equal((gems + 5, coins + 500), (Play.Amount(UserData.CurrencyTypes.Diamond), Play.Amount(UserData.CurrencyTypes.Gold)));
+        Assert.Equal((gems + 10, coins), (Play.Amount(UserData.CurrencyTypes.Diamond), Play.Amount(UserData.CurrencyTypes.Gold)));
+
+        // A quick race won after leaving the current step, or after losing it, pays the level
+        // table and leaves the career where it was.
+        foreach (bool leave in new[] { true, false })
+        {
+            Play.Tune(leave ? 7 : 1);
+            host.Do("tap Race 2");
+            if (leave)
+                host.Do("tap ExitRace");
+            else
+            {
+                Play.Race(host, lazy: true);
+                host.Do("tap Collect");
+            }
+            Play.Tune(7);
+            coins = Play.Amount(UserData.CurrencyTypes.Gold);
+            host.Do("tap QuickRace");
+            Play.Race(host);
+            RaceCosts.GetCost(Play.Amount(UserData.CurrencyTypes.Level), false, true, out int payout, out _);
+            host.Do("tap Collect");
+            Assert.Equal((1, coins + payout), (UserData.User._Records.GetCareerProgress(), Play.Amount(UserData.CurrencyTypes.Gold)));
+        }
 
         host.Do("key Q");
         Assert.Equal(54, UserData.User._Records.GetCareerProgress());
         Assert.True(UserData.User.IsCareerFinished("D1.5 A/T"));
+        host.Do("tap Career");
+        host.Run(1);
+        Assert.InRange(ScreenManager.Instance.careerHolder.GetChild(54).position.y, 0, Screen.height);
+        Assert.True(ScreenManager.Instance.careerHolder.GetChild(1).position.y > Screen.height);
         Assert.Empty(Engine.Errors);
     }
 

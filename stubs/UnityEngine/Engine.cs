@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop that Unity runs and the host drives here.
 // Life cycle for active and enabled behaviours (Awake, OnEnable/OnDisable, Start, FixedUpdate, Update,
-// LateUpdate, OnDestroy), coroutines and their waits, and destruction at the end of the frame.
+// LateUpdate, OnDestroy), layout before the frame is drawn, coroutines and their waits, and destruction
+// at the end of the frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -100,6 +101,7 @@ namespace UnityEngine
                 || c.waitFor is AsyncOperation op && op.isDone
                 || c.waitFor is Coroutine child && (child.done || child.stopped)));
             ForEachBehaviour(m => Call(m, "LateUpdate"));
+            Canvas.ForceUpdateCanvases();
             Resume(c => c.waitFor is WaitForEndOfFrame);
             DestroyQueued();
             Input.EndFrame();

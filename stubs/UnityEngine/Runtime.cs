@@ -102,7 +102,13 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
-        public static void ForceUpdateCanvases() { }
+        /// <summary>Runs layout: every grid layout group in view places its children.</summary>
+        public static void ForceUpdateCanvases()
+        {
+            foreach (var go in Engine.Objects.Where(o => o.IsAlive && o.activeInHierarchy))
+                foreach (var grid in go.GetComponents<UI.GridLayoutGroup>())
+                    if (grid.enabled) grid.Layout();
+        }
     }
 
     public class GUISkin : Object { }

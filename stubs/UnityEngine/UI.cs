@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's UI (UnityEngine.UI), events (UnityEngine.Events) and event system
-// (UnityEngine.EventSystems): the components keep their values and the host's taps and typing reach
-// buttons, toggles and input fields. Nothing is laid out or drawn.
+// (UnityEngine.EventSystems): the components keep their values, the host's taps and typing reach
+// buttons, toggles and input fields, grid layout groups place their children and a scroll view's
+// content follows a drag. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -118,9 +119,47 @@ namespace UnityEngine.UI
         public float value;
     }
 
-    public class ScrollRect : MonoBehaviour { }
+    /// <summary>A scroll view: a drag moves its content along the axes it scrolls.</summary>
+    public class ScrollRect : MonoBehaviour, UnityEngine.EventSystems.IDragHandler
+    {
+        public RectTransform content;
+        public bool horizontal = true, vertical = true;
+
+        public void OnDrag(UnityEngine.EventSystems.PointerEventData eventData)
+        {
+            content.anchoredPosition += new Vector2(horizontal ? eventData.delta.x : 0, vertical ? eventData.delta.y : 0);
+        }
+    }
 
     public class LayoutElement : MonoBehaviour { }
-    public class GridLayoutGroup : MonoBehaviour { }
+
+    /// <summary>
+    /// When layout runs (Canvas.ForceUpdateCanvases, and each frame before it is drawn), places the
+    /// active children in cells of cellSize, spacing apart, from the content's position, its top left corner:
+    /// row by row in constraintCount columns, or column by column in constraintCount rows.
+    /// </summary>
+    public class GridLayoutGroup : MonoBehaviour
+    {
+        public enum Constraint { FixedColumnCount = 1, FixedRowCount = 2 }
+        public Vector2 cellSize = new Vector2(100, 100);
+        public Vector2 spacing;
+        public Constraint constraint = Constraint.FixedColumnCount;
+        public int constraintCount = 1;
+
+        internal void Layout()
+        {
+            int index = 0;
+            foreach (RectTransform child in transform)
+            {
+                if (!child.gameObject.activeSelf) continue;
+                int across = index % constraintCount, along = index / constraintCount;
+                int column = constraint == Constraint.FixedColumnCount ? across : along;
+                int row = constraint == Constraint.FixedColumnCount ? along : across;
+                child.sizeDelta = cellSize;
+                child.anchoredPosition = new Vector2(column * (cellSize.x + spacing.x) + cellSize.x / 2, -(row * (cellSize.y + spacing.y) + cellSize.y / 2));
+                index++;
+            }
+        }
+    }
     public class ContentSizeFitter : MonoBehaviour { }
 }
