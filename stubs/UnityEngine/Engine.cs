@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop that Unity runs and the host drives here.
 // Life cycle for active and enabled behaviours (Awake, OnEnable/OnDisable, Start, FixedUpdate, Update,
-// LateUpdate, OnDestroy), layout before the frame is drawn, coroutines and their waits, and destruction
-// at the end of the frame.
+// LateUpdate, OnDestroy), coroutines and their waits, and destruction at the end of the frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -101,7 +100,6 @@ namespace UnityEngine
                 || c.waitFor is AsyncOperation op && op.isDone
                 || c.waitFor is Coroutine child && (child.done || child.stopped)));
             ForEachBehaviour(m => Call(m, "LateUpdate"));
-            Canvas.ForceUpdateCanvases();
             Resume(c => c.waitFor is WaitForEndOfFrame);
             DestroyQueued();
             Input.EndFrame();

@@ -134,7 +134,7 @@ namespace UnityEngine.UI
     public class LayoutElement : MonoBehaviour { }
 
     /// <summary>
-    /// When layout runs (Canvas.ForceUpdateCanvases, and each frame before it is drawn), places the
+    /// When layout runs (Canvas.ForceUpdateCanvases, and each frame in LateUpdate), places the
     /// active children in cells of cellSize, spacing apart, from the content's position, its top left corner:
     /// row by row in constraintCount columns, or column by column in constraintCount rows.
     /// </summary>
@@ -145,6 +145,8 @@ namespace UnityEngine.UI
         public Vector2 spacing;
         public Constraint constraint = Constraint.FixedColumnCount;
         public int constraintCount = 1;
+
+        void LateUpdate() => Layout();
 
         internal void Layout()
         {
