@@ -15,8 +15,8 @@ public class Advertisements : MonoBehaviour {
     public static Advertisements Instance;
 
     /// <summary>
-    /// Reward subscribers for the next rewarded show. They are cleared after every result, so each
-    /// subscription lasts one show.
+    /// Reward subscribers for the next rewarded show. They are cleared after every result, and
+    /// when no video is ready, so each subscription lasts one show.
     /// </summary>
     public static System.Action OnVideoWatched;
 
@@ -59,6 +59,7 @@ public class Advertisements : MonoBehaviour {
         }
         else {
             ScreenManager.Instance.blocker.SetActive(false);
+            OnVideoWatched = null;
         }
     }
 

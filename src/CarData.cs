@@ -34,11 +34,13 @@ public class CarData : MonoBehaviour
         // The file's text is used as the host exactly as read, including any trailing newline; a
         // failed request leaves whatever the handler returns.
         Valvizo.Network.Host = www.downloadHandler.text;
+        www.Dispose();
 
         string path = Application.streamingAssetsPath + "/cardata.json";
         www = UnityWebRequest.Get(prefix + path);
         yield return www.SendWebRequest();
         CData = JsonUtility.FromJson<Data>(www.downloadHandler.text);
+        www.Dispose();
 
         // The first 10% of the bar covers the two file reads; the remaining 90% is shared by the
         // sprite loads.

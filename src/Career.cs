@@ -130,9 +130,8 @@ public class Career
     {
 
         Debug.Log("Career Step: " + UserData.User._Records.GetCareerProgress());
-        // Child index equals progress, which with the template offset is the tile before the
-        // current one; progress past the ladder length throws.
-        RectTransform current = ScreenManager.Instance.careerHolder.GetChild(UserData.User._Records.GetCareerProgress()).GetComponent<RectTransform>();
+        // Offset by one to skip the template child; a finished career stays on the last tile.
+        RectTransform current = ScreenManager.Instance.careerHolder.GetChild(Mathf.Min(UserData.User._Records.GetCareerProgress() + 1, ScreenManager.Instance.careerHolder.childCount - 1)).GetComponent<RectTransform>();
         // Layout must be current before world positions are read.
         Canvas.ForceUpdateCanvases();
 

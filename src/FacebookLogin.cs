@@ -40,8 +40,13 @@ public class FacebookLogin : MonoBehaviour
 	private static void UserResult(IGraphResult result)
 	{
         message += result.RawResult;
-        // This assumes the /me response contains "name". The UI is updated before the name goes to
-        // the opponent.
+        // A failed request leaves the UI as it is. The UI is updated before the name goes to the
+        // opponent.
+        if (!string.IsNullOrEmpty(result.Error))
+        {
+            message += result.Error;
+            return;
+        }
         FacebookName = (string) result.ResultDictionary["name"];
         message = message + "Facebook name came: " + FacebookName + " sending to the opponent.";
         OnLogin();

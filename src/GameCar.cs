@@ -279,7 +279,7 @@ public class GameCar : MonoBehaviour
 		float posX = transform.localPosition.x;
 		if (IsOtherPlayer && CurrentGear > 0)
 			posX = Mathf.Lerp(posX, SimulateX, Time.deltaTime * 60);
-		posX = CalculateAfter(transform.localPosition.x, Time.deltaTime, ref rpm, ref speed);
+		posX = CalculateAfter(posX, Time.deltaTime, ref rpm, ref speed);
 		transform.localPosition = new Vector2(posX, transform.localPosition.y);
 
 		for (int i = 0; i < Wheels.Length; i++)

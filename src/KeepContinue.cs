@@ -9,7 +9,8 @@ public class KeepContinue : MonoBehaviour
 	//Enable処理
 	void OnEnable()
 	{
-		// Each enable starts a fresh three-second timer.
+		// Each enable starts a fresh three-second timer and stops one left from an earlier enable.
+		StopAllCoroutines();
 		StartCoroutine(Disable());
 	}
 

@@ -611,6 +611,7 @@ public class Manager : MonoBehaviour
                 break;
             case MessageTypes.CurrentStatus:
                 JsonUtility.FromJsonOverwrite(message.message, _usercurrentstatus);
+                Cars[0].SimulateX = (float)_usercurrentstatus.distance;
 
                 // The gear is sent as an absolute value, but ChangeGear takes a step. The
                 // difference moves the opponent to the reported gear. Example: local 2, reported 4
@@ -700,14 +701,15 @@ public class Manager : MonoBehaviour
             fbpiece.gameObject.SetActive(true);
             Debug.Log("Facebook image received.");
             Texture2D texture2D = DownloadHandlerTexture.GetContent(webrequest);
-            // Only the 32×32 region at the texture origin is used for the sprite.
-            ScreenManager.Instance.OnlineUsername.transform.Find("icon").GetComponent<Image>().sprite = Sprite.Create(texture2D, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f));
+            // The whole picture is used for the sprite.
+            ScreenManager.Instance.OnlineUsername.transform.Find("icon").GetComponent<Image>().sprite = Sprite.Create(texture2D, new Rect(0, 0, texture2D.width, texture2D.height), new Vector2(0.5f, 0.5f));
         }
         else
         {
             Debug.Log("Facebook image error: " + webrequest.error);
             fbpiece.gameObject.SetActive(false);
         }
+        webrequest.Dispose();
     }
 
     public static void SendNetworkMessage(object networkmessage)

@@ -81,6 +81,10 @@ public class OnlineTests
 
             Live(host, 25, () => Manager.CurrentGameStatus == Manager.GameStatus.Started);
             rival.StandardInput.WriteLine("wait 1.5\nswipe up\nwait 2\nswipe up\nwait 2\nswipe up\nwait 2\nswipe up\nwait 2\nswipe up");
+            // Each frame the rival's car takes the position of its last status relay and drives a frame on.
+            var rivalCar = Manager.Instance.Cars[0];
+            Live(host, 10, () => rivalCar.CurrentGear >= 2);
+            Assert.InRange(rivalCar.transform.localPosition.x - rivalCar.SimulateX, 0f, 2f);
             Live(host, 30, () => ScreenManager.Instance.PanelRaceFinished.activeSelf);
             Assert.Equal(Manager.GameType.Online, Manager.CurrentGameType);
             Assert.Equal("Second Player", Name(ScreenManager.Instance.OpponentName));

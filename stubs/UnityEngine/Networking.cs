@@ -11,7 +11,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : System.IDisposable
     {
         readonly string uri;
         public string error { get; private set; }
@@ -30,6 +30,8 @@ namespace UnityEngine.Networking
                 error = "Cannot connect to destination host";
             return new UnityWebRequestAsyncOperation();
         }
+
+        public void Dispose() { }
     }
 
     public static class UnityWebRequestTexture

@@ -242,6 +242,7 @@ namespace UnityEngine
         {
             if (routine != null) routine.stopped = true;
         }
+        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class Transform : Component, IEnumerable

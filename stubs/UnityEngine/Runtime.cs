@@ -113,7 +113,11 @@ namespace UnityEngine
 
     public class GUISkin : Object { }
 
-    public class Texture2D : Object { }
+    public class Texture2D : Object
+    {
+        public int width { get; }
+        public int height { get; }
+    }
 
     public class Sprite : Object
     {
