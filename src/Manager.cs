@@ -963,9 +963,9 @@ public class Manager : MonoBehaviour
             ScreenManager.Instance.OpponentName.gameObject.SetActive(false);
         }
 
-        Color enainser;
-        ColorUtility.TryParseHtmlString("#43b759", out enainser);
-        ScreenManager.Instance.FinishTimeUser.color = WinnerIsUser ? enainser : Color.red;
+        Color winColor;
+        ColorUtility.TryParseHtmlString("#43b759", out winColor);
+        ScreenManager.Instance.FinishTimeUser.color = WinnerIsUser ? winColor : Color.red;
 
         if (UserData.Blocker[0] <= 0)
         {
