@@ -111,7 +111,7 @@ public class Challenges : MonoBehaviour
     public void UpdateCompleted()
     {
         // Find returns null if the user has no Challenge currency entry, and then .Amount throws.
-        this.ChallengesCompleted.text = UserData.User.Currencies.Find((Predicate<UserData.Currency>)(x => x.Type == UserData.CurrencyTypes.Challenge)).Amount.ToString();
+        this.ChallengesCompleted.text = UserData.User.Currencies.Find(x => x.Type == UserData.CurrencyTypes.Challenge).Amount.ToString();
     }
 
     public void Initialize()
@@ -179,7 +179,7 @@ public class Challenges : MonoBehaviour
             var gem = 0;
 
             // The reward shown scales with the player's Level currency, not with the challenge.
-            ChallengeCost.GetCost(UserData.User.Currencies.Find((Predicate<UserData.Currency>)(x => x.Type == UserData.CurrencyTypes.Level)).Amount, out coin, out gem);
+            ChallengeCost.GetCost(UserData.User.Currencies.Find(x => x.Type == UserData.CurrencyTypes.Level).Amount, out coin, out gem);
 
             ScreenManager.Instance.ChallengeCoinReward.text = coin.ToString();
             ScreenManager.Instance.ChallengeGemReward.text = gem.ToString();
@@ -262,7 +262,7 @@ public class Challenges : MonoBehaviour
                             UserData.User.AddCurrency(UserData.CurrencyTypes.XP, 50);
                             // Clamped so progress can't go past the requirement.
                             _generated[i].Progress = _generated[i].RequiredCount;
-                            UserData.User.Currencies.Find((Predicate<UserData.Currency>)(x => x.Type == UserData.CurrencyTypes.Challenge)).Amount += 1;
+                            UserData.User.Currencies.Find(x => x.Type == UserData.CurrencyTypes.Challenge).Amount += 1;
                             UpdateCompleted();
                             // The coin and gem payout comes only once both challenges are done,
                             // when the second one completes.
@@ -271,7 +271,7 @@ public class Challenges : MonoBehaviour
                                 var coin = 0;
                                 var gem = 0;
 
-                                ChallengeCost.GetCost(UserData.User.Currencies.Find((Predicate<UserData.Currency>)(x => x.Type == UserData.CurrencyTypes.Level)).Amount, out coin, out gem);
+                                ChallengeCost.GetCost(UserData.User.Currencies.Find(x => x.Type == UserData.CurrencyTypes.Level).Amount, out coin, out gem);
 
                                 UserData.User.AddCurrency(UserData.CurrencyTypes.Gold, coin);
                                 UserData.User.AddCurrency(UserData.CurrencyTypes.Diamond, gem);

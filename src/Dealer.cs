@@ -205,7 +205,7 @@ public class Dealer
                     var value = vid != null ? vid.Value : 0;
 
                     videoPanel.Find("cost").GetComponent<Text>().text = (car.ToUnlock.Amount - value).ToString();
-                    videoPanel.Find("fill").GetComponent<Filler>().fillAmount = (float)value / (float)car.ToUnlock.Amount;
+                    videoPanel.Find("fill").GetComponent<Filler>().fillAmount = (float)value / car.ToUnlock.Amount;
                     break;
             }
         }

@@ -43,7 +43,7 @@ public class DynamicIntText : MonoBehaviour
             int num = Mathf.Abs(int.Parse(text) - _targetInt);
             // Steps per tick grow with the square root of the gap: a gap of 100 allows up to 100
             // steps, a gap of 4 up to 20, so large gaps close fast and small ones finish smoothly.
-            for (int i = 0; i < Mathf.Sqrt((float)num) * 10f; i++)
+            for (int i = 0; i < Mathf.Sqrt(num) * 10f; i++)
             {
                 text = this._text.text;
                 if (!string.IsNullOrEmpty(this.AdditionalString))

@@ -136,7 +136,7 @@ public class ScreenManager : MonoBehaviour
             case UserData.CurrencyTypes.XP:
                 // Shows XP as a fraction of the XP needed for the next level. A NextLevel of 0
                 // would give infinity or NaN.
-                XPFiller.fillAmount = (float)amount / (float)UserData.User.NextLevel;
+                XPFiller.fillAmount = (float)amount / UserData.User.NextLevel;
                 break;
             case UserData.CurrencyTypes.Level:
                 XPText.text = amount.ToString();
