@@ -444,10 +444,9 @@ public class CarData : MonoBehaviour
             /// </summary>
             public float GetSpeedAtRPM(float RPM, float MaxRPM, int Upgrades = 0)
             {
-                float v1 = MaxRPM - 3500;
-                float v2 = GetModifiedTopSpeed(Upgrades) - MinSpeed;
-                float v4 = (RPM - 3500) / v1 * v2 + MinSpeed;
-                return v4;
+                float rpmRange = MaxRPM - 3500;
+                float speedRange = GetModifiedTopSpeed(Upgrades) - MinSpeed;
+                return (RPM - 3500) / rpmRange * speedRange + MinSpeed;
             }
         }
     }

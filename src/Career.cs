@@ -97,10 +97,10 @@ public class Career
             newTile.gameObject.SetActive(true);
             // Copies for the closure, so every button keeps its own Id and level instead of the
             // loop's final values.
-            var _temp = step.Id;
-            var _tempInteger = index;
+            var carId = step.Id;
+            var level = index;
             newTile.GetComponentInChildren<Button>(true).onClick.AddListener(
-                () => StartCareerRace(_temp, _tempInteger));
+                () => StartCareerRace(carId, level));
             index++;
         }
 

@@ -40,22 +40,22 @@ public class DynamicIntText : MonoBehaviour
             }
             // The shown text must parse as an integer once the suffix is removed, otherwise
             // int.Parse throws.
-            int num = Mathf.Abs(int.Parse(text) - _targetInt);
+            int gap = Mathf.Abs(int.Parse(text) - _targetInt);
             // Steps per tick grow with the square root of the gap: a gap of 100 allows up to 100
             // steps, a gap of 4 up to 20, so large gaps close fast and small ones finish smoothly.
-            for (int i = 0; i < Mathf.Sqrt(num) * 10f; i++)
+            for (int i = 0; i < Mathf.Sqrt(gap) * 10f; i++)
             {
                 text = this._text.text;
                 if (!string.IsNullOrEmpty(this.AdditionalString))
                 {
                     text = this._text.text.Replace(AdditionalString, "");
                 }
-                int num2 = int.Parse(text);
-                int diff = _targetInt - num2;
+                int shown = int.Parse(text);
+                int diff = _targetInt - shown;
                 if (Mathf.Abs(diff) > 0)
                 {
-                    num2 += ((diff > 0) ? 1 : -1);
-                    this._text.text = num2 + this.AdditionalString;
+                    shown += ((diff > 0) ? 1 : -1);
+                    this._text.text = shown + this.AdditionalString;
                 }
                 else
                 {

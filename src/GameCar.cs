@@ -85,12 +85,12 @@ public class GameCar : MonoBehaviour
 	{
 		if (Manager.CurrentGameStatus != Manager.GameStatus.Started)
 			return;
-		int _temp = CurrentGear;
+		int previousGear = CurrentGear;
 		CurrentGear += Value;
 		CurrentGear = Mathf.Clamp(CurrentGear, 0, CData.GetGears.Count - 1);
 		// A change at either end that gets clamped away returns here, so it plays no sound and
 		// counts no perfect shift.
-		if (_temp == CurrentGear)
+		if (previousGear == CurrentGear)
 			return;
 
 		if (IsPlayer)
@@ -124,14 +124,14 @@ public class GameCar : MonoBehaviour
 	{
 		get
 		{
-			float _r = (Torque) - Time.deltaTime * Friction;
-			float _e;
+			float velocity = (Torque) - Time.deltaTime * Friction;
+			float factor;
 			// In online games, other cars move at 0.85x while the user's level is below 3.
 			if (Manager.CurrentGameType == Manager.GameType.Online && !IsPlayer && User.Currencies.Find(x => x.Type == CurrencyTypes.Level).Amount < 3)
-				_e = 0.85f;
+				factor = 0.85f;
 			else
-				_e = 1f;
-			return _r * _e;
+				factor = 1f;
+			return velocity * factor;
 
 		}
 	}
@@ -142,15 +142,15 @@ public class GameCar : MonoBehaviour
 	{
 		get
 		{
-			float _e;
+			float factor;
 			// In online games the player gets 1.3x torque while the user's level is below 2.
 			if (Manager.CurrentGameType == Manager.GameType.Online && IsPlayer && User.Currencies.Find(x => x.Type == CurrencyTypes.Level).Amount < 2)
-				_e = 1.3f;
+				factor = 1.3f;
 			else
-				_e = 1f;
+				factor = 1f;
 			// At or above RedLine the torque is divided by 3. For example, rpm 6000, power 2 and
 			// dt 0.02 give 0.3 below the red line and 0.1 above it.
-			return _e * rpm * CData.GetGears[CurrentGear].SpeedPower(CData.GetGears.Count, TotalUpgrades) * Time.deltaTime / (800 * (rpm < CData.RedLine ? 1 : 3));
+			return factor * rpm * CData.GetGears[CurrentGear].SpeedPower(CData.GetGears.Count, TotalUpgrades) * Time.deltaTime / (800 * (rpm < CData.RedLine ? 1 : 3));
 		}
 	}
 	public Vector3 CameraOffset;

@@ -169,26 +169,26 @@ public class Gauges : MonoBehaviour
 
             item.Find("cost").GetComponentInChildren<Text>(true).text = "x" + price;
 
-            int _temp = i;
+            int colorIndex = i;
             item.GetComponent<Button>().onClick.AddListener(() =>
             {
                 int gems = UserData.User.Currencies.Find(x => x.Type == CurrencyTypes.Diamond).Amount;
                 Debug.Log("gems:" + gems);
 
-                if (GData.RPMProducts.Contains((ColorType)_temp))
+                if (GData.RPMProducts.Contains((ColorType)colorIndex))
                 {
-                    GData.CurrentRPM = (ColorType)_temp;
+                    GData.CurrentRPM = (ColorType)colorIndex;
                     UpdatePanel();
                 }
                 else
                 {
                     if (gems >= price)
                     {
-                        if (!GData.RPMProducts.Contains((ColorType)_temp))
-                            GData.RPMProducts.Add((ColorType)_temp);
+                        if (!GData.RPMProducts.Contains((ColorType)colorIndex))
+                            GData.RPMProducts.Add((ColorType)colorIndex);
 
                         UserData.User.AddCurrency(CurrencyTypes.Diamond, -price);
-                        GData.CurrentRPM = (ColorType)_temp;
+                        GData.CurrentRPM = (ColorType)colorIndex;
                         UpdatePanel();
                         PlaySound();
                     }
@@ -206,26 +206,26 @@ public class Gauges : MonoBehaviour
 
             item.Find("cost").GetComponentInChildren<Text>(true).text = "x" + price;
 
-            int _temp = i;
+            int colorIndex = i;
             item.GetComponent<Button>().onClick.AddListener(() =>
             {
                 int gems = UserData.User.Currencies.Find(x => x.Type == CurrencyTypes.Diamond).Amount;
                 Debug.Log("gems:" + gems);
 
-                if (GData.BoostProducts.Contains((ColorType)_temp))
+                if (GData.BoostProducts.Contains((ColorType)colorIndex))
                 {
-                    GData.CurrentBoost = (ColorType)_temp;
+                    GData.CurrentBoost = (ColorType)colorIndex;
                     UpdatePanel();
                 }
                 else
                 {
                     if (gems >= price)
                     {
-                        if (!GData.BoostProducts.Contains((ColorType)_temp))
-                            GData.BoostProducts.Add((ColorType)_temp);
+                        if (!GData.BoostProducts.Contains((ColorType)colorIndex))
+                            GData.BoostProducts.Add((ColorType)colorIndex);
 
                         UserData.User.AddCurrency(CurrencyTypes.Diamond, -price);
-                        GData.CurrentBoost = (ColorType)_temp;
+                        GData.CurrentBoost = (ColorType)colorIndex;
                         UpdatePanel();
                         PlaySound();
                     }
@@ -244,26 +244,26 @@ public class Gauges : MonoBehaviour
 
             item.Find("cost").GetComponentInChildren<Text>(true).text = "x" + price;
 
-            int _temp = i;
+            int colorIndex = i;
             item.GetComponent<Button>().onClick.AddListener(() =>
             {
                 int gems = UserData.User.Currencies.Find(x => x.Type == CurrencyTypes.Diamond).Amount;
                 Debug.Log("gems:" + gems);
 
-                if (GData.VoltProducts.Contains((ColorType)_temp))
+                if (GData.VoltProducts.Contains((ColorType)colorIndex))
                 {
-                    GData.CurrentVolt = (ColorType)_temp;
+                    GData.CurrentVolt = (ColorType)colorIndex;
                     UpdatePanel();
                 }
                 else
                 {
                     if (gems >= price)
                     {
-                        if (!GData.VoltProducts.Contains((ColorType)_temp))
-                            GData.VoltProducts.Add((ColorType)_temp);
+                        if (!GData.VoltProducts.Contains((ColorType)colorIndex))
+                            GData.VoltProducts.Add((ColorType)colorIndex);
 
                         UserData.User.AddCurrency(CurrencyTypes.Diamond, -price);
-                        GData.CurrentVolt = (ColorType)_temp;
+                        GData.CurrentVolt = (ColorType)colorIndex;
                         UpdatePanel();
                         PlaySound();
                     }
@@ -280,28 +280,28 @@ public class Gauges : MonoBehaviour
 
             item.Find("cost").GetComponentInChildren<Text>(true).text = "x" + price;
 
-            int _temp = i;
+            int colorIndex = i;
             item.GetComponent<Button>().onClick.AddListener(() =>
             {
                 int gems = UserData.User.Currencies.Find(x => x.Type == CurrencyTypes.Diamond).Amount;
                 Debug.Log("gems:" + gems);
 
-                if (GData.SpeedColors.Contains((ColorType)_temp))
+                if (GData.SpeedColors.Contains((ColorType)colorIndex))
                 {
                     Debug.Log("Already have, selecting...");
 
-                    GData.CurrentSpeedColor = (ColorType)_temp;
+                    GData.CurrentSpeedColor = (ColorType)colorIndex;
                     UpdatePanel();
                 }
                 else
                 {
                     if (gems >= price)
                     {
-                        if (!GData.SpeedColors.Contains((ColorType)_temp))
-                            GData.SpeedColors.Add((ColorType)_temp);
+                        if (!GData.SpeedColors.Contains((ColorType)colorIndex))
+                            GData.SpeedColors.Add((ColorType)colorIndex);
                         
                         UserData.User.AddCurrency(CurrencyTypes.Diamond, -price);
-                        GData.CurrentSpeedColor = (ColorType)_temp;
+                        GData.CurrentSpeedColor = (ColorType)colorIndex;
                         UpdatePanel();
                         PlaySound();
                     }
