@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using static UserData.CurrencyTypes;
 
-/// <summary>The dealer, upgrades, gauge shop, dyno, scroll-snap pages and loading dots (jobs 5 to 8 and 17).</summary>
+/// <summary>The dealer, upgrades, gauge shop, dyno, scroll-snap pages and loading dots.</summary>
 public class GarageTests
 {
     static void Balance(UserData.CurrencyTypes type, int amount) => UserData.User.AddCurrency(type, amount - Play.Amount(type));

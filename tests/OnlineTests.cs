@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Valvizo;
 using Xunit;
 
-/// <summary>Online races through the relay: two players, the bot fallback and a failed login (job 4).</summary>
+/// <summary>Online races through the relay: two players, the bot fallback and a failed login.</summary>
 public class OnlineTests
 {
     /// <summary>Frames paced to real time until done, shifting up near the red line.</summary>

@@ -9,7 +9,7 @@ using UnityEngine.Purchasing;
 using Xunit;
 using Type = Challenges.Challenge.Type;
 
-/// <summary>Challenges, shop, videos, Facebook, achievements, sound, notices and the self-checks (jobs 9 to 15 and 18).</summary>
+/// <summary>Challenges, shop, videos, Facebook, achievements, sound, notices and the self-checks.</summary>
 public class ProgressTests
 {
     /// <summary>What the game logs while the action runs.</summary>

@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Start, the tutorial, a race against a bot and the career (jobs 1, 2, 3 and 16).</summary>
+/// <summary>Start, the tutorial, a race against a bot and the career.</summary>
 public class RaceTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using GooglePlayGames;
 using Xunit;
 
-/// <summary>The tables and rules that the jobs rest on.</summary>
+/// <summary>The tables and rules that the game rests on.</summary>
 public class RulesTests
 {
     [Fact]
